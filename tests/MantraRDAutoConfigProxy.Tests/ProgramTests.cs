@@ -1,0 +1,82 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace MantraRDAutoConfigProxy.Tests
+{
+    public class ProgramTests
+    {
+        static string ServicePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "mantra", "crd");
+        static string XmlPath = Path.Combine(ServicePath, "ProxySettings.xml");
+        static string LogPath = Path.Combine(ServicePath, "log", "MANTRA_RDService.log");
+
+        //Starts the built program as a user does, with the given proxy (null: none), and returns what it prints.
+        static string Run(string proxy, string arg = "")
+        {
+            ProcessStartInfo start = new ProcessStartInfo("dotnet", "MantraRDAutoConfigProxy.dll " + arg);
+            start.WorkingDirectory = AppContext.BaseDirectory;
+            start.RedirectStandardOutput = true;
+            foreach (string name in new[] { "HTTPS_PROXY", "https_proxy", "HTTP_PROXY", "http_proxy", "ALL_PROXY", "all_proxy" })
+            {
+                start.Environment.Remove(name);
+            }
+            if (proxy != null)
+            {
+                start.Environment["HTTPS_PROXY"] = proxy;
+            }
+            using (Process process = Process.Start(start))
+            {
+                string output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
+        [Fact]
+        public void ProxyIsSavedAndRemoved()
+        {
+            Run("http://proxy.local:3128");
+            string xml = File.ReadAllText(XmlPath);
+            Assert.Contains("<ProxyServer>proxy.local</ProxyServer>", xml);
+            Assert.Contains("<ProxyPort>3128</ProxyPort>", xml);
+
+            Run(null, "REMOVE");
+            Assert.False(File.Exists(XmlPath));
+        }
+
+        [Fact]
+        public void ProxyWithoutPortSaves443()
+        {
+            Run("http://proxy.local");
+            string xml = File.ReadAllText(XmlPath);
+            File.Delete(XmlPath);
+            Assert.Contains("<ProxyPort>443</ProxyPort>", xml);
+        }
+
+        [Fact]
+        public void FailuresArePrintedAndLogged()
+        {
+            string log = File.Exists(LogPath) ? File.ReadAllText(LogPath) : null;
+            Directory.CreateDirectory(XmlPath);
+            try
+            {
+                Assert.Contains("Failed to write proxy setting.", Run("http://proxy.local:3128"));
+                Assert.Contains("Failed to remove proxy setting.", Run(null, "remove"));
+                Assert.Contains("System.UnauthorizedAccessException", File.ReadAllText(LogPath).Substring(log?.Length ?? 0));
+            }
+            finally
+            {
+                Directory.Delete(XmlPath);
+                if (log == null)
+                {
+                    File.Delete(LogPath);
+                }
+                else
+                {
+                    File.WriteAllText(LogPath, log);
+                }
+            }
+        }
+    }
+}

@@ -55,6 +55,15 @@ namespace MantraRDAutoConfigProxy.Tests
         }
 
         [Fact]
+        public void NoProxySavesAndLogsNothing()
+        {
+            long logLength = File.Exists(LogPath) ? new FileInfo(LogPath).Length : 0;
+            Run(null);
+            Assert.False(File.Exists(XmlPath));
+            Assert.Equal(logLength, File.Exists(LogPath) ? new FileInfo(LogPath).Length : 0);
+        }
+
+        [Fact]
         public void FailuresArePrintedAndLogged()
         {
             string log = File.Exists(LogPath) ? File.ReadAllText(LogPath) : null;

@@ -48,7 +48,7 @@ namespace MantraRDAutoConfigProxy
                     //Check if proxy server not found.
                     if (proxy != null)
                     {
-                        string proxyuri = proxy.GetProxy(request.RequestUri).ToString();
+                        string proxyuri = proxy.GetProxy(request.RequestUri)?.ToString();
 
                         //Check if proxy server not found.
                         if (proxyuri != null && proxyuri.Trim().Length > 0 && !proxyuri.ToLower().Contains("rdhost.example"))

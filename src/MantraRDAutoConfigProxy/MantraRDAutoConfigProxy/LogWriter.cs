@@ -6,13 +6,14 @@ namespace mantra.loger
     public static class LogWriter
     {
         static string ServicePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "mantra", "crd");
+        static string XmlPath = Path.Combine(ServicePath, "ProxySettings.xml");
 
         public static bool Write_ProxyXML(string xml)
         {
             try
             {
                 Directory.CreateDirectory(ServicePath);
-                File.WriteAllText(Path.Combine(ServicePath, "ProxySettings.xml"), xml);
+                File.WriteAllText(XmlPath, xml);
                 return true;
             }
             catch (Exception ex)
@@ -26,7 +27,7 @@ namespace mantra.loger
         {
             try
             {
-                File.Delete(Path.Combine(ServicePath, "ProxySettings.xml"));
+                File.Delete(XmlPath);
                 return true;
             }
             catch (Exception ex)

@@ -43,15 +43,33 @@ namespace MantraRDAutoConfigProxy.Tests
 
             Run(null, "REMOVE");
             Assert.False(File.Exists(XmlPath));
+
+            //Nothing saved yet on this machine: remove has nothing to do and must not fail.
+            Directory.Move(ServicePath, ServicePath + ".moved");
+            try
+            {
+                Assert.DoesNotContain("Failed", Run(null, "remove"));
+            }
+            finally
+            {
+                if (Directory.Exists(ServicePath))
+                {
+                    Directory.Delete(ServicePath, true);
+                }
+                Directory.Move(ServicePath + ".moved", ServicePath);
+            }
         }
 
         [Fact]
-        public void ProxyWithoutPortSaves443()
+        public void ProxyWithoutPortSavesSchemeDefault()
         {
             Run("http://proxy.local");
-            string xml = File.ReadAllText(XmlPath);
+            string http = File.ReadAllText(XmlPath);
+            Run("https://proxy.local");
+            string https = File.ReadAllText(XmlPath);
             File.Delete(XmlPath);
-            Assert.Contains("<ProxyPort>443</ProxyPort>", xml);
+            Assert.Contains("<ProxyPort>80</ProxyPort>", http);
+            Assert.Contains("<ProxyPort>443</ProxyPort>", https);
         }
 
         [Fact]

@@ -27,7 +27,10 @@ namespace mantra.loger
         {
             try
             {
-                File.Delete(XmlPath);
+                if (Directory.Exists(ServicePath))
+                {
+                    File.Delete(XmlPath);
+                }
                 return true;
             }
             catch (Exception ex)

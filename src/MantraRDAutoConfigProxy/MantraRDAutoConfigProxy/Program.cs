@@ -71,7 +71,7 @@ namespace MantraRDAutoConfigProxy
                             else if (portArray.Length == 1)
                             {
                                 server = portArray[0];
-                                port = "443";
+                                port = proxyArr[0].StartsWith("https://") ? "443" : "80";
                             }
 
                             proxySetting.ProxyServer = server;

@@ -60,9 +60,9 @@ namespace MantraRDAutoConfigProxy
                             string port = "";
                             string[] proxyArr = proxyuri.Split(',');
 
-                            var urlArray = proxyArr[0].Replace("http://", "").Replace("https://", "").Replace("tcp://", "").Replace("/", "");
+                            var address = proxyArr[0].Replace("http://", "").Replace("https://", "").Replace("tcp://", "").Replace("/", "");
 
-                            var portArray = urlArray.Split(':');
+                            var portArray = address.Split(':');
                             if (portArray.Length == 2)
                             {
                                 server = portArray[0];
